@@ -1,0 +1,8 @@
+using DatabaseEntity.dbBridge;
+
+namespace DatabaseAccess.dbBridge
+{
+    public class ConnectionRepository : dbBridgeRepository<ConnectionEntity>, IConnectionRepository
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using DatabaseEntity;
+using System;
+
+namespace DatabaseAccess.dbBridge
+{
+    public abstract class dbBridgeRepository<T> : BaseRepository<T> where T : class, IBaseEntity
+    {
+        public new static string Name => nameof(dbBridgeRepository<T>).ToUpper().Replace("REPOSITORY", "");
+
+        protected dbBridgeRepository() : base(Name)
+        {
+
+        }
+    }
+}
