@@ -1,4 +1,4 @@
-using DatabaseEntity.dbKSP3;
+using DatabaseEntity.dbTALVIRIX;
 using ClassHelper;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,12 @@ using DatabaseEntity;
 using System;
 using System.Data.SqlClient;
 
-namespace DatabaseAccess.dbKSP3
+namespace DatabaseAccess.dbTALVIRIX
 {
+    public interface IDbKsp3Repository<T> : IBaseRepository<T>
+    {
+    }
+
     public abstract class DbKsp3Repository<T> : BaseRepository<T> where T : class, IBaseEntity
     {
         public static string Name => "DbKsp3Repository".ToUpper().Replace("REPOSITORY","");

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace DatabaseAccess.dbTALVIRIX
 {
-    public interface ICommentMeasureDataRepositoryCustom
+    public interface ICommentMeasureDataRepository : IDbKsp3Repository<CommentMeasureDataEntity>
     {
         Task<Dictionary<Guid, List<CommentMeasureDataEntity>>> GetComment(List<CommentMeasureDataEntity> comments);
 

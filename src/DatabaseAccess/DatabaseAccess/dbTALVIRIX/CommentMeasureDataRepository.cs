@@ -134,7 +134,7 @@ ORDER BY S.IDDevice,
 
                     foreach (var addItem in addItems)
                     {
-                        var key = $"{(addItem.FromTime.FormatDateTime("dd.MM.yyyy HH:mm:ss"))}-{(addItem.ToTime.FormatDateTime("dd.MM.yyyy HH:mm:ss"))}";
+                        var key = $"{(addItem.FromTime.FormatDateTime("yyyy.MM.dd HH:mm:ss"))}-{(addItem.ToTime.FormatDateTime("yyyy.MM.dd HH:mm:ss"))}";
 
                         if (newComments.ContainsKey(key))
                             newComments[key] = addItem;

@@ -3,7 +3,6 @@ using DatabaseEntity.dbTALVIRIX;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Dapper;
-using DatabaseEntity.Common;
 using System;
 
 namespace DatabaseAccess.dbTALVIRIX

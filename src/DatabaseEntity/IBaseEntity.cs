@@ -1,0 +1,6 @@
+namespace DatabaseEntity
+{
+    public interface IBaseEntity
+    {
+    }
+}

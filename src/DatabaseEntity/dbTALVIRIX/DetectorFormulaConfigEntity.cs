@@ -1,0 +1,15 @@
+using System;
+using Dapper.Contrib.Extensions;
+
+namespace DatabaseEntity.dbTALVIRIX
+{
+    [Table("DetectorFormulaConfig")]
+    public class DetectorFormulaConfigEntity : IBaseEntity
+    {
+        public string IDDetector { get; set; }
+        public decimal FromValue { get; set; }
+        public decimal ToValue { get; set; }
+        public string FormulaOfValue { get; set; }
+        public DateTime? UpdateTime { get; set; }
+    }
+}

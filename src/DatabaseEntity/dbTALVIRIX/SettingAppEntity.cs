@@ -1,0 +1,15 @@
+using System;
+using Dapper.Contrib.Extensions;
+
+namespace DatabaseEntity.dbTALVIRIX
+{
+    [Table("SettingApp")]
+    public class SettingAppEntity : IBaseEntity
+    {
+        [ExplicitKey]
+        public string Key { get; set; }
+        public string Value { get; set; }
+        public string Metadata { get; set; }
+        public DateTime? UpdateTime { get; set; }
+    }
+}
