@@ -208,7 +208,8 @@ SELECT {columnInserts} FROM cte;
             }
             catch (Exception ex)
             {
-                tran?.Rollback();
+                if (tran?.Connection != null)
+                    tran.Rollback();
                 tran?.Dispose();
                 LogHelper.Log(ex);
             }

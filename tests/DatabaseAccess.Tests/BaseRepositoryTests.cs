@@ -94,13 +94,19 @@ namespace DatabaseAccess.Tests
             try
             {
                 Assert.False(await repository.UseTransactionAsync(tran => throw new InvalidOperationException("mất kết nối")));
+                Assert.False(await repository.UseTransactionAsync(tran =>
+                {
+                    tran.Connection.Close();
+                    throw new InvalidOperationException("đã đóng kết nối");
+                }));
             }
             finally
             {
                 Console.SetError(error);
             }
-            Assert.Equal(new[] { "BEGIN TRANSACTION", "ROLLBACK TRANSACTION" }, StandIn.Take().Select(q => q.Text));
+            Assert.Equal(new[] { "BEGIN TRANSACTION", "ROLLBACK TRANSACTION", "BEGIN TRANSACTION", "ROLLBACK TRANSACTION" }, StandIn.Take().Select(q => q.Text));
             Assert.Contains("mất kết nối", log.ToString());
+            Assert.Contains("đã đóng kết nối", log.ToString());
         }
     }
 }

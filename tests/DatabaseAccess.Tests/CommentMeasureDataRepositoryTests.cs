@@ -54,7 +54,7 @@ namespace DatabaseAccess.Tests
         }
 
         [Fact]
-        public void JoinSource_DeletedCommentCutsAnOlderOne()
+        public void JoinSource_DeletedCommentsCutAnOlderOne_EvenWhenTheyShareAStart()
         {
             var comments = new[]
             {
@@ -65,6 +65,17 @@ namespace DatabaseAccess.Tests
             var result = new CommentMeasureDataRepository().JoinSource(comments);
 
             Assert.Equal(new[] { "old 01-10 08:00-01-10 09:00", "old 01-10 10:00-01-10 12:00" }, Describe(result[Device]));
+
+            comments = new[]
+            {
+                Comment("old", "2026-01-10 08:00", "2026-01-10 13:00", "2026-03-01"),
+                Comment("deleted", "2026-01-10 08:00", "2026-01-10 10:00", "2026-03-02", isDelete: true),
+                Comment("deleted", "2026-01-10 08:00", "2026-01-10 12:00", "2026-03-03", isDelete: true),
+            };
+
+            result = new CommentMeasureDataRepository().JoinSource(comments);
+
+            Assert.Equal(new[] { "old 01-10 12:00-01-10 13:00" }, Describe(result[Device]));
         }
 
         [Fact]
@@ -76,7 +87,7 @@ namespace DatabaseAccess.Tests
         }
 
         [Fact]
-        public async Task SaveComment_InsertsTheAdjustedListThroughXml_GetCommentNeedsIDDevice()
+        public async Task SaveComment_InsertsTheAdjustedListThroughXml_GetCommentMatchesEveryOverlapAndNeedsIDDevice()
         {
             var repository = new CommentMeasureDataRepository();
             StandIn.Take();
@@ -87,6 +98,9 @@ namespace DatabaseAccess.Tests
             Assert.Contains("--INSERT LIST TO CommentMeasureData", statement);
             Assert.Contains("<FromTime>2026-01-10T08:00:00</FromTime><ToTime>2026-01-10T09:00:00</ToTime>", statement);
             Assert.Contains("INSERT INTO CommentMeasureData\n(Comment,DevicePosition,CommentBy,FromTime,ToTime,UpdateTime,IDDevice,IsDelete)\nSELECT", statement);
+
+            Assert.Empty(await repository.GetComment(new List<CommentMeasureDataEntity> { Comment("x", "2026-01-10 08:00", "2026-01-10 09:00", "2026-03-01") }));
+            Assert.Contains("OR S.FromTime BETWEEN T.FromTime AND T.ToTime", StandIn.Take().Single().Text);
 
             var error = await Assert.ThrowsAsync<Exception>(() => repository.GetComment(new List<CommentMeasureDataEntity> { new CommentMeasureDataEntity() }));
             Assert.Equal("Please provider IDDevice, make sure it not null!", error.Message);

@@ -31,6 +31,7 @@ FROM dbo.CommentMeasureData T
            (
                T.FromTime BETWEEN S.FromTime AND S.ToTime
                OR T.ToTime BETWEEN S.FromTime AND S.ToTime
+               OR S.FromTime BETWEEN T.FromTime AND T.ToTime
            )
 ORDER BY S.IDDevice,
          S.UpdateTime ASC;
@@ -166,7 +167,7 @@ ORDER BY S.IDDevice,
                     continue;
 
                 var dataItems = new List<CommentMeasureDataEntity>();
-                var newComments = new SortedList<DateTime, CommentMeasureDataEntity>();
+                var newComments = new SortedList<(DateTime, DateTime?), CommentMeasureDataEntity>();
                 var reverseComments = commentsSource.Reverse().ToList();
 
                 foreach (var newComment in reverseComments)
@@ -174,7 +175,7 @@ ORDER BY S.IDDevice,
                     if (newComment.IsDelete == true)
                     {
                         if (newComment.FromTime != null)
-                            newComments.Add(newComment.FromTime.Value, newComment);
+                            newComments[(newComment.FromTime.Value, newComment.ToTime)] = newComment;
                     }
                     else
                     {
