@@ -1,11 +1,9 @@
-using ClassHelper;
-
-using DatabaseAccess;
-using DatabaseEntity.dbTALVIRIX;
-
-using System.Collections.Generic;
 using System.Data;
+using DatabaseEntity.dbTALVIRIX;
 using System.Threading.Tasks;
+using System.Collections.Generic;
+using Dapper;
+using System;
 
 namespace DatabaseAccess.dbTALVIRIX
 {
@@ -16,10 +14,26 @@ namespace DatabaseAccess.dbTALVIRIX
         Task<int> MergeSourceAsync(DetectorConfigEntity detector, List<DetectorFormulaConfigEntity> formulas, IDbTransaction tran = null);
     }
 
-    public interface IDetectorConfigRepository : IDbKsp3Repository<DetectorConfigEntity>
+    public class DetectorFormulaConfigRepository : DbKsp3Repository<DetectorFormulaConfigEntity>, IDetectorFormulaConfigRepository
     {
-        Task<int> DeleteDetectorAsync(DetectorConfigEntity detector);
+        public async Task<int> MergeSourceAsync(DetectorConfigEntity detector, List<DetectorFormulaConfigEntity> formulas, IDbTransaction tran = null)
+        {
+            await DeleteByDetector(detector, tran);
+            formulas.ForEach(q =>
+            {
+                q.UpdateTime = DateTime.Now;
+                q.IDDetector = detector.ID;
+            });
+            var rows = await this.InsertListAsync(formulas, tran);
 
-        Task<int> SaveAsync(DetectorConfigEntity detector, List<DetectorFormulaConfigEntity> formulas);
+            return rows;
+        }
+
+        public async Task<int> DeleteByDetector(DetectorConfigEntity detector, IDbTransaction tran = null)
+        {
+            string deleteOld = "  DELETE dbo.DetectorFormulaConfig WHERE IDDetector = @IDDetector; ";
+            var rows = await this.ExecuteAsync(deleteOld, new { IDDetector = detector.ID }, tran);
+            return rows;
+        }
     }
 }

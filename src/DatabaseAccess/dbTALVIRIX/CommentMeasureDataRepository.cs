@@ -8,6 +8,17 @@ using ClassHelper;
 
 namespace DatabaseAccess.dbTALVIRIX
 {
+    public interface ICommentMeasureDataRepository : IDbKsp3Repository<CommentMeasureDataEntity>
+    {
+        Task<Dictionary<Guid, List<CommentMeasureDataEntity>>> GetComment(List<CommentMeasureDataEntity> comments);
+
+        Dictionary<Guid, List<CommentMeasureDataEntity>> MergeSource(IEnumerable<CommentMeasureDataEntity> comments);
+
+        Dictionary<Guid, List<CommentMeasureDataEntity>> JoinSource(IEnumerable<CommentMeasureDataEntity> comments);
+
+        Task<int> SaveComment(List<CommentMeasureDataEntity> comments);
+    }
+
     public class CommentMeasureDataRepository : DbKsp3Repository<CommentMeasureDataEntity>, ICommentMeasureDataRepository
     {
         public async Task<Dictionary<Guid, List<CommentMeasureDataEntity>>> GetComment(List<CommentMeasureDataEntity> comments)
