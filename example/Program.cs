@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DatabaseAccess.dbTALVIRIX;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseAccess.dbKSP3;
+using DatabaseEntity.dbKSP3;
 
 namespace Example
 {

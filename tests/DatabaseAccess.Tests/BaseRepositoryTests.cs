@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using DatabaseAccess.dbTALVIRIX;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseAccess.dbKSP3;
+using DatabaseEntity.dbKSP3;
 using Xunit;
 
 namespace DatabaseAccess.Tests

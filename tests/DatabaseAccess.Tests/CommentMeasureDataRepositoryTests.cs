@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DatabaseAccess.dbTALVIRIX;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseAccess.dbKSP3;
+using DatabaseEntity.dbKSP3;
 using Xunit;
 
 namespace DatabaseAccess.Tests

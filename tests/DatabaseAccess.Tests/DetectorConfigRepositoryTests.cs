@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DatabaseAccess.dbTALVIRIX;
+using DatabaseAccess.dbKSP3;
 using DatabaseAccess.ValidateHelper;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 using Xunit;
 
 namespace DatabaseAccess.Tests

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DatabaseAccess.dbBridge;
-using DatabaseAccess.dbTALVIRIX;
+using DatabaseAccess.dbKSP3;
 using DatabaseEntity.dbBridge;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 using Xunit;
 
 namespace DatabaseAccess.Tests

@@ -1,4 +1,4 @@
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 using ClassHelper;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using DatabaseEntity;
 using System;
 using System.Data.SqlClient;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
     public interface IDbKsp3Repository<T> : IBaseRepository<T>
     {

@@ -1,10 +1,10 @@
 using ClassHelper;
 using Dapper;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
     public interface ISettingAppRepository : IDbKsp3Repository<SettingAppEntity>
     {

@@ -1,11 +1,11 @@
 using System.Data;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Dapper;
 using System;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
     public interface IDetectorFormulaConfigRepository : IDbKsp3Repository<DetectorFormulaConfigEntity>
     {

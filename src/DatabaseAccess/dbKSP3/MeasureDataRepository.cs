@@ -1,13 +1,13 @@
 using ClassHelper;
 
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
 
     public interface IMeasureDataRepository : IDbKsp3Repository<MeasureDataEntity>

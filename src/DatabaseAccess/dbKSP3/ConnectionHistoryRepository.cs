@@ -1,6 +1,6 @@
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
     public interface IConnectionHistoryRepository : IDbKsp3Repository<ConnectionHistoryEntity>
     {

@@ -1,11 +1,11 @@
 using ClassHelper;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
     public interface IDeviceConfigRepository : IDbKsp3Repository<DeviceConfigEntity>
     {

@@ -1,7 +1,7 @@
 using System;
 using Dapper.Contrib.Extensions;
 
-namespace DatabaseEntity.dbTALVIRIX
+namespace DatabaseEntity.dbKSP3
 {
     [Table("AlarmControlHistory")]
     public class AlarmControlHistoryEntity : IBaseEntity

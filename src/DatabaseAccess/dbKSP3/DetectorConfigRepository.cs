@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 using DatabaseAccess.ValidateHelper;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
     public interface IDetectorConfigRepository : IDbKsp3Repository<DetectorConfigEntity>
     {

@@ -1,4 +1,4 @@
-using DatabaseEntity.dbTALVIRIX;
+using DatabaseEntity.dbKSP3;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Data;
 using ClassHelper;
 
-namespace DatabaseAccess.dbTALVIRIX
+namespace DatabaseAccess.dbKSP3
 {
     public interface ICommentMeasureDataRepository : IDbKsp3Repository<CommentMeasureDataEntity>
     {

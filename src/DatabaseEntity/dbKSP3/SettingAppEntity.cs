@@ -1,7 +1,7 @@
 using System;
 using Dapper.Contrib.Extensions;
 
-namespace DatabaseEntity.dbTALVIRIX
+namespace DatabaseEntity.dbKSP3
 {
     [Table("SettingApp")]
     public class SettingAppEntity : IBaseEntity
