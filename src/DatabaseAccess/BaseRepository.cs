@@ -27,8 +27,8 @@ namespace DatabaseAccess
         
         public  Task<int> ExecuteAsync(string sql, object param = null, IDbTransaction transaction = null, int? commandTimeout = null, CommandType? commandType = null)
         {
-            var command = CreateConnection(transaction);
-            return  command.ExecuteAsync( sql, param, transaction, commandTimeout, commandType);
+            var connection = CreateConnection(transaction);
+            return  connection.ExecuteAsync( sql, param, transaction, commandTimeout, commandType);
 
         }
 
@@ -125,9 +125,9 @@ namespace DatabaseAccess
         public Task<IEnumerable<T>> GetByAsync<Ttype>(string table, string field, IEnumerable<Ttype> values)
         {
 
-            var faction = $" SELECT * FROM dbo.[{table?.Replace("]", "]]") }] WHERE {field} IN @values; ";
+            var query = $" SELECT * FROM dbo.[{table?.Replace("]", "]]") }] WHERE {field} IN @values; ";
             var q = new { values };
-            return QueryListAsync(faction, q);
+            return QueryListAsync(query, q);
         }
 
         public async Task<int> InsertListAsync(List<T> entityToInserts, IDbTransaction transaction = null, int? commandTimeout = null)
@@ -160,8 +160,8 @@ SELECT {columnInserts} FROM cte;
 
         public Task<IEnumerable<T>> QueryListAsync(string sql, object param = null, IDbTransaction transaction = null, int? commandTimeout = null, CommandType? commandType = null)
         {
-            var command = CreateConnection(transaction);
-            return command.QueryAsync<T>(sql, param, transaction, commandTimeout, commandType);
+            var connection = CreateConnection(transaction);
+            return connection.QueryAsync<T>(sql, param, transaction, commandTimeout, commandType);
         }
         public  Task<bool> DeleteAsync(T entityToDelete, IDbTransaction transaction = null, int? commandTimeout = null)
         {

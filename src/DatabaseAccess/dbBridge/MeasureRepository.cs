@@ -21,14 +21,14 @@ namespace DatabaseAccess.dbBridge
             if (fetchNewDataParams?.Any() != true) return new List<MeasureEntity>();
 
             var parameters = new DynamicParameters();
-            var previewTime = fetchNewDataParams
+            var tableData = fetchNewDataParams
                 .Select((q, i) =>
                 {
                     parameters.Add($"idDevice{i}", $"{q.idDevices}");
                     return $@" ( @idDevice{i}, N'{q.date_time:yyyy-MM-dd HH:mm:ss}' ) ";
                 })
                 .ToList();
-            var tmpData = string.Join(",\n", previewTime);
+            var tableDataQuery = string.Join(",\n", tableData);
 
             var query_getNewData = $@"
 
@@ -38,7 +38,7 @@ with cte as (
   From 
     (
       VALUES 
-        {tmpData}
+        {tableDataQuery}
     ) tmp (idDevice, date_time)
 ) 
 select 
