@@ -75,8 +75,7 @@ FROM dbo.tblAlarm_CtrlLine
 WHERE date_time = @date_time;
 ";
 
-            var repo = new AlarmCtrlLineRepository();
-            var dataInserted = await repo.QueryListAsync(query, parameters);
+            var dataInserted = await QueryListAsync(query, parameters);
             return dataInserted.ToList();
         }
     }

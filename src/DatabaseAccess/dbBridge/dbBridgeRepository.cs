@@ -9,7 +9,7 @@ namespace DatabaseAccess.dbBridge
 
     public abstract class dbBridgeRepository<T> : BaseRepository<T> where T : class, IBaseEntity
     {
-        public new static string Name => nameof(dbBridgeRepository<T>).ToUpper().Replace("REPOSITORY", "");
+        public static string Name => nameof(dbBridgeRepository<T>).ToUpper().Replace("REPOSITORY", "");
 
         protected dbBridgeRepository() : base(Name)
         {

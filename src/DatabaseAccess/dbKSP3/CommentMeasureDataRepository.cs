@@ -80,7 +80,6 @@ ORDER BY S.IDDevice,
         public Dictionary<Guid, List<CommentMeasureDataEntity>> MergeSource(IEnumerable<CommentMeasureDataEntity> comments)
         {
             var dataByDevice = comments
-                    .AsEnumerable()
                     .OrderBy(q => q.UpdateTime)
                     .GroupBy(q => q.IDDevice);
 
@@ -166,7 +165,6 @@ ORDER BY S.IDDevice,
         public Dictionary<Guid, List<CommentMeasureDataEntity>> JoinSource(IEnumerable<CommentMeasureDataEntity> comments)
         {
             var dataByDevice = comments
-                    .AsEnumerable()
                     .OrderBy(q => q.UpdateTime)
                     .GroupBy(q => q.IDDevice);
 
